@@ -1,0 +1,281 @@
+using System;
+using System.Drawing.Drawing2D;
+using Extensibility;
+using System.Runtime.InteropServices;
+using System.Diagnostics;
+using System.Threading;
+using System.Windows.Forms;
+using MapPoint;
+
+namespace NavPC
+{
+	[ProgId("NavPC.Connect")]
+	[Guid("C48BC134-1AD3-4A4C-B3DE-EA02D16803B1")]
+	public class Connect : IDTExtensibility2
+	{
+		private _Application m_oApplication;
+		private object m_oAddInInstance;
+
+		private Thread m_threadMain = null;
+
+		private int m_intUpdateGPS = 1;
+		private string m_strGPSComPort = "COM3";
+		private bool m_boolEnableCenter = true;
+		private bool m_boolEnableTrace = true;
+		private int m_intUploadData = 10;
+		private string m_strUploadURL = "http://gps-upload.example/where/data.asp";
+		private double m_dSavedLatitude = 47.639850;
+		private double m_dSavedLongitude = -122.130280;
+		private double m_dSavedAltitude = 32.0;
+
+		private bool m_bFirstLoop = true;
+		private bool m_bFirstCenter = true;
+		private Pushpin m_oGPSIcon = null;
+
+		public Connect()
+		{
+		}
+
+		public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
+		{
+			m_oApplication = (_Application)application;
+			m_oAddInInstance = addInInst;
+
+			// The worker starts before the command is registered; its loop runs only while
+			// m_oApplication is non-null.
+			ThreadMainStart();
+
+			m_oApplication.RemoveCommands(this);
+			m_oApplication.AddCommand("Configure NavPC",
+									  "DoConfigure",
+									  this);
+		}
+
+		public void OnDisconnection(ext_DisconnectMode disconnectMode, ref Array custom)
+		{
+			ThreadMainStop();
+
+			if(null != m_oApplication)
+			{
+				m_oApplication.RemoveCommands(this);
+				m_oApplication = null;
+			}
+		}
+
+		public void OnAddInsUpdate(ref Array custom)
+		{
+		}
+
+		public void OnStartupComplete(ref Array custom)
+		{
+		}
+
+		public void OnBeginShutdown(ref Array custom)
+		{
+		}
+
+		public void DoConfigure()
+		{
+			FormConfig oFormConfig = new FormConfig();
+			if(DialogResult.OK == oFormConfig.ShowDialog())
+			{
+				ThreadMainStart();
+			}
+		}
+
+		private void ThreadMainStart()
+		{
+			// Stopping first ensures only one worker loop owns the serial port at a time.
+			ThreadMainStop();
+
+			m_threadMain = new Thread(new ThreadStart(ThreadMain));
+			if(null != m_threadMain)
+			{
+				m_threadMain.Start();
+			}
+		}
+
+		private void ThreadMainStop()
+		{
+			if(null != m_threadMain)
+			{
+				// Interrupt wakes the worker out of Thread.Sleep; Join then waits until it has
+				// left the loop and stopped the GPS port.
+				m_threadMain.Interrupt();
+				m_threadMain.Join();
+				m_threadMain = null;
+			}
+		}
+
+		private void LoadRegistry()
+		{
+			m_intUpdateGPS = 1;
+			m_strGPSComPort = "COM3";
+			m_boolEnableCenter = true;
+			m_boolEnableTrace = true;
+			m_intUploadData = 10;
+			m_strUploadURL = "http://gps-upload.example/where/data.asp";
+			m_dSavedLatitude = 47.639850;
+			m_dSavedLongitude = -122.130280;
+			m_dSavedAltitude = 32.0;
+		}
+
+		private void ThreadMain()
+		{
+			string strCurrentPort = null;
+
+			Utils.GPSPosition oLastGPSPosition = new Utils.GPSPosition();
+			Utils.GPSPosition oGPSPosition = new Utils.GPSPosition();
+
+			m_bFirstLoop = true;
+			m_bFirstCenter = true;
+
+			// Seeds the starting position from the saved coordinates before any fix is read.
+			LoadRegistry();
+
+			// load the saved lat, long, alt
+			oGPSPosition.dLatitude = m_dSavedLatitude;
+			oGPSPosition.dLongitude = m_dSavedLongitude;
+			oGPSPosition.dAntennaAltitude = m_dSavedAltitude;
+
+			// need to use this exception for exit, if worker thread is idle then we
+			// can only interrupt it with exception
+			try
+			{
+				// OnDisconnection clears m_oApplication, which also ends this loop if it is not
+				// sleeping.
+				while(null != m_oApplication)
+				{
+					long lTicksAtLoopEnteranceMS = DateTime.Now.Ticks;
+
+					// open port if not opened
+					if(m_strGPSComPort != strCurrentPort &&
+						0 == Utils.StartGPS(m_strGPSComPort))
+					{
+						strCurrentPort = m_strGPSComPort;
+					}
+
+					// only op if we are opened
+					if(m_strGPSComPort == strCurrentPort)
+					{
+						// Keeps the previous fix so the map is only touched when the position
+						// actually changes.
+						oLastGPSPosition = oGPSPosition;
+
+						oGPSPosition = Utils.GetLastKnownGPSPosition();
+
+						if(Utils.PositionValid(oGPSPosition) &&
+							!Utils.PositionsEqual(oGPSPosition, oLastGPSPosition))
+						{
+							// update map
+							UpdateMap(oGPSPosition);
+						}
+					}
+
+					// load the config
+					LoadRegistry();
+
+					// then go to sleep
+					if(m_intUpdateGPS > 0)
+					{
+						int intMillisecondsTillUpdate = m_intUpdateGPS * 1000;
+						long lTicksAtLoopExitMS = DateTime.Now.Ticks;
+						// DateTime ticks are 100 ns each, so dividing by 10000 gives milliseconds;
+						// e.g. 25,000,000 ticks elapsed is 2500 ms.
+						long lMillisecondsElapsedToLoopHear = (lTicksAtLoopExitMS - lTicksAtLoopEnteranceMS) / 10000;
+						// Subtracts the time the loop body took so updates stay about
+						// m_intUpdateGPS seconds apart; clamped at 0 so a slow pass sleeps not at
+						// all rather than passing a negative timeout.
+						intMillisecondsTillUpdate = (int)Math.Max(intMillisecondsTillUpdate - lMillisecondsElapsedToLoopHear, 0);
+
+						Thread.Sleep(intMillisecondsTillUpdate);
+					}
+				}
+			}
+			catch(ThreadInterruptedException)
+			{
+				Trace.WriteLine("Exiting ThreadMain's main loop...");
+			}
+
+			// close port
+			Utils.StopGPS();
+		}
+
+		private void UpdateMap(Utils.GPSPosition oGPSPosition)
+		{
+			GeoUnits oGeoUnits = m_oApplication.Units;
+
+			Location oLocation = null;
+			Map oMap = null;
+			oMap = m_oApplication.ActiveMap;
+
+			if(null != (object)oMap)
+			{
+				// get the current location of the GPS...
+				oLocation = ((_Map)oMap).GetLocation(oGPSPosition.dLatitude,		// latitude
+												oGPSPosition.dLongitude,			// longitude
+												((_Map)oMap).Altitude);				// altitude
+				if(null != (object)oLocation)
+				{
+					// get the icon handle
+					bool bSaved = false;
+					if(m_bFirstLoop)
+					{
+						// add the icon to the map
+						bSaved = ((_Map)oMap).Saved;
+
+						m_oGPSIcon = ((_Map)oMap).AddPushpin(oLocation, "Start");
+						m_oGPSIcon.Symbol = 65;
+
+						((_Map)oMap).Saved = bSaved;
+					}
+					else
+					{
+						// update icon's position on the map
+						bSaved = ((_Map)oMap).Saved;
+
+						m_oGPSIcon.Location = oLocation;
+
+						((_Map)oMap).Saved = bSaved;
+					}
+
+					if(m_boolEnableCenter)
+					{
+						// set the map to center
+						bSaved = ((_Map)oMap).Saved;
+
+						((_Map)oMap).Location = oLocation;
+
+						if(m_bFirstCenter)
+						{
+							m_bFirstCenter = false;
+
+							// Altitude is in the map's current units, so 2 miles and 3.218 km give
+							// the same view height; other unit settings leave the altitude
+							// unchanged.
+							switch(oGeoUnits)
+							{
+								case GeoUnits.geoMiles:
+									((_Map)oMap).Altitude = 2.0;
+									break;
+								case GeoUnits.geoKm:
+									((_Map)oMap).Altitude = 3.218;
+									break;
+							}
+						}
+
+						((_Map)oMap).Saved = bSaved;
+					}
+					else
+					{
+						// reset our flag
+						m_bFirstCenter = true;
+					}
+
+					// keep track of when things happen
+					m_bFirstLoop = false;
+				}
+			}
+		}
+	}
+}

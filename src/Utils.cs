@@ -1,0 +1,148 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Web;
+using System.Net;
+using System.IO;
+using Microsoft.Win32;
+
+namespace NavPC
+{
+	public class Utils
+	{
+		public delegate void GetSerialPortsCallbackDelegate(SerialPortInfo oSerialPortInfo);
+
+		[DllImport("gpsdll.dll")]
+		public static extern int StartGPS(string pszComPort);
+
+		[DllImport("gpsdll.dll")]
+		public static extern int StopGPS();
+
+		[DllImport("gpsdll.dll")]
+		public static extern int GetSerialPorts(GetSerialPortsCallbackDelegate oGetSerialPortsCallback);
+
+		[DllImport("gpsdll.dll")]
+		public static extern GPSPosition GetLastKnownGPSPosition();
+
+		public static GPSPosition GetRandomGPSPosition(GPSPosition oPos)
+		{
+			// A new Random per call is seeded from the clock, so calls in quick succession can
+			// give the same offsets.
+			Random oRandom = new Random();
+
+			// Each offset is the difference of two values in [0,1), so it lies in (-1,1) before
+			// scaling: latitude and longitude move by under 0.0005 degrees, altitude by under 0.5.
+			// The struct is passed by value, so the caller's copy is unchanged.
+			oPos.dLatitude = oPos.dLatitude + (oRandom.NextDouble() - oRandom.NextDouble()) * 0.0005;
+			oPos.dLongitude = oPos.dLongitude + (oRandom.NextDouble() - oRandom.NextDouble()) * 0.0005;
+			oPos.dAntennaAltitude = oPos.dAntennaAltitude + (oRandom.NextDouble() - oRandom.NextDouble()) * 0.5;
+
+			return oPos;
+		}
+
+		public static bool PositionsEqual(GPSPosition oPos1, GPSPosition oPos2)
+		{
+			// Exact double comparison; fix time, satellite count and quality indicator are not
+			// compared.
+			if ((oPos1.dLatitude == oPos2.dLatitude) &&
+				(oPos1.dLongitude == oPos2.dLongitude) &&
+				(oPos1.dAntennaAltitude == oPos2.dAntennaAltitude) &&
+				(oPos1.dBearing == oPos2.dBearing) &&
+				(oPos1.dSpeed == oPos2.dSpeed))
+				return true;
+
+			return false;
+		}
+
+		public static bool PositionValid(GPSPosition oPos)
+		{
+			// A zero latitude or longitude counts as no fix, so a real position on the equator or
+			// prime meridian is rejected.
+			if ((oPos.dLatitude == 0) || (oPos.dLongitude == 0))
+				return false;
+
+			return true;
+		}
+
+		public static void UploadGPSData(string strUploadURL, GPSPosition oGPSPosition, string strComment)
+		{
+			try
+			{
+				// Numbers are formatted with the current culture, so a comma decimal separator
+				// changes the query values; only the comment is URL-encoded.
+				string strURL = string.Format(
+					"{0}?LAT={1}&LONG={2}&ALT={3}&BEARING={4}&SPEED={5}&COMMENT={6}",
+					strUploadURL,
+					oGPSPosition.dLatitude,
+					oGPSPosition.dLongitude,
+					oGPSPosition.dAntennaAltitude,
+					oGPSPosition.dBearing,
+					oGPSPosition.dSpeed,
+					HttpUtility.UrlEncode(strComment));
+
+				WebClient oWebClient = new WebClient();
+				Stream oResponseStream = oWebClient.OpenRead(strURL);
+				StreamReader oStreamReader = new StreamReader(oResponseStream);
+				oStreamReader.ReadToEnd();
+			}
+			catch (Exception oExce)
+			{
+				// Rethrowing the caught variable resets the exception's stack trace.
+				throw oExce;
+			}
+		}
+
+		private static void DoRegistry(bool bSave)
+		{
+			string strRegistryPath = "\\Software\\Microsoft\\MapPoint\\AddIns\\NavPC.Connect";
+
+			RegistryKey oCurrentUser = Registry.CurrentUser;
+			oCurrentUser.CreateSubKey(strRegistryPath);
+		}
+
+		public static void LoadRegistry()
+		{
+			DoRegistry(false);
+		}
+
+		public static void SaveRegistry()
+		{
+			DoRegistry(true);
+		}
+
+		/// <summary>
+		/// Field order and types must match the native layout returned by gpsdll.dll.
+		/// </summary>
+		public struct GPSPosition
+		{
+			public double dLatitude;
+			public double dLongitude;
+			public double dBearing;
+			public double dSpeed;
+			public ushort wFixYear;
+			public ushort wFixMonth;
+			public ushort wFixDay;
+			public ushort wFixHour;
+			public ushort wFixMinute;
+			public ushort wFixSecond;
+			public ushort nSatellites;
+			public double dAntennaAltitude;
+			public ushort wQualityIndicator;
+		}
+
+		public struct SerialPortInfo
+		{
+			/// <summary>
+			/// SizeConst values must match the native fixed-size character buffers.
+			/// </summary>
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+			public string strDevPath;
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 5)]
+			public string strPortName;
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+			public string strFriendlyName;
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+			public string strPortDesc;
+			public bool bUsbDevice;
+		}
+	}
+}
