@@ -109,20 +109,22 @@ namespace NavPC
 
 		private void LoadRegistry()
 		{
-			m_intUpdateGPS = 1;
-			m_strGPSComPort = "COM3";
-			m_boolEnableCenter = true;
-			m_boolEnableTrace = true;
-			m_intUploadData = 10;
-			m_strUploadURL = "http://gps-upload.example/where/data.asp";
-			m_dSavedLatitude = 47.639850;
-			m_dSavedLongitude = -122.130280;
-			m_dSavedAltitude = 32.0;
+			Utils.LoadRegistry();
+			m_intUpdateGPS = Utils.m_intUpdateGPS;
+			m_strGPSComPort = Utils.m_strGPSComPort;
+			m_boolEnableCenter = Utils.m_boolEnableCenter;
+			m_boolEnableTrace = Utils.m_boolEnableTrace;
+			m_intUploadData = Utils.m_intUploadData;
+			m_strUploadURL = Utils.m_strUploadURL;
+			m_dSavedLatitude = Utils.m_dSavedLatitude;
+			m_dSavedLongitude = Utils.m_dSavedLongitude;
+			m_dSavedAltitude = Utils.m_dSavedAltitude;
 		}
 
 		private void ThreadMain()
 		{
 			string strCurrentPort = null;
+			long lTicksAtLastUpload = 0;
 
 			Utils.GPSPosition oLastGPSPosition = new Utils.GPSPosition();
 			Utils.GPSPosition oGPSPosition = new Utils.GPSPosition();
@@ -142,8 +144,7 @@ namespace NavPC
 			// can only interrupt it with exception
 			try
 			{
-				// OnDisconnection clears m_oApplication, which also ends this loop if it is not
-				// sleeping.
+				// ThreadMainStop ends this loop by interrupting its sleep.
 				while(null != m_oApplication)
 				{
 					long lTicksAtLoopEnteranceMS = DateTime.Now.Ticks;
@@ -170,6 +171,26 @@ namespace NavPC
 							// update map
 							UpdateMap(oGPSPosition);
 						}
+
+						// upload every m_intUploadData seconds; a failed upload leaves the loop running
+						if(m_intUploadData > 0 && Utils.PositionValid(oGPSPosition) &&
+							DateTime.Now.Ticks - lTicksAtLastUpload >= m_intUploadData * 10000000L)
+						{
+							lTicksAtLastUpload = DateTime.Now.Ticks;
+							try
+							{
+								Utils.UploadGPSData(m_strUploadURL, oGPSPosition, "");
+							}
+							catch(Exception oExce)
+							{
+								// an interrupt that came during the upload still ends the loop
+								if(oExce is ThreadInterruptedException || oExce.InnerException is ThreadInterruptedException)
+								{
+									throw new ThreadInterruptedException();
+								}
+								Trace.WriteLine("Upload failed: " + oExce.Message);
+							}
+						}
 					}
 
 					// load the config
@@ -189,6 +210,11 @@ namespace NavPC
 						intMillisecondsTillUpdate = (int)Math.Max(intMillisecondsTillUpdate - lMillisecondsElapsedToLoopHear, 0);
 
 						Thread.Sleep(intMillisecondsTillUpdate);
+					}
+					else
+					{
+						// no wait between updates, but the interrupt from ThreadMainStop is taken here
+						Thread.Sleep(0);
 					}
 				}
 			}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -70,6 +71,9 @@ namespace NavPC
 
 
 		private System.ComponentModel.Container components = null;
+
+		// the port name of each entry in comboGPSDevice, in the same order
+		private ArrayList m_oPortNames = new ArrayList();
 
 		public FormConfig()
 		{
@@ -789,12 +793,13 @@ namespace NavPC
 		#endregion
 
 		/// <summary>
-		/// Called once for each port that GetSerialPorts finds. Only the friendly name is stored,
-		/// so a combo index is all that identifies a device.
+		/// Called once for each port that GetSerialPorts finds. The combo shows the friendly name;
+		/// the port name is kept at the same index in m_oPortNames.
 		/// </summary>
 		private void GetSerialPortsCallback(Utils.SerialPortInfo oSerialPortInfo)
 		{
 			comboGPSDevice.Items.Add(oSerialPortInfo.strFriendlyName);
+			m_oPortNames.Add(oSerialPortInfo.strPortName);
 		}
 
 		/// <summary>
@@ -808,6 +813,7 @@ namespace NavPC
 			
 			// clear combo box
 			comboGPSDevice.Items.Clear();
+			m_oPortNames.Clear();
 
 			// set cursor to wait
 			System.Windows.Forms.Cursor cursorOld = this.Cursor;
@@ -850,6 +856,20 @@ namespace NavPC
 		private void FormConfig_Load(object sender, System.EventArgs e)
 		{
 			RefreshSerialPorts();
+
+			// show the saved settings
+			Utils.LoadRegistry();
+			if(m_oPortNames.Contains(Utils.m_strGPSComPort))
+			{
+				comboGPSDevice.SelectedIndex = m_oPortNames.IndexOf(Utils.m_strGPSComPort);
+			}
+			checkUpdateGPS.Checked = Utils.m_intUpdateGPS > 0;
+			numUpdateGPS.Value = Math.Max(Utils.m_intUpdateGPS, numUpdateGPS.Minimum);
+			checkShowPosition.Checked = Utils.m_boolEnableCenter;
+			checkShowTrace.Checked = Utils.m_boolEnableTrace;
+			checkUploadData.Checked = Utils.m_intUploadData > 0;
+			numUploadData.Value = Math.Max(Utils.m_intUploadData, numUploadData.Minimum);
+			textUploadURL.Text = Utils.m_strUploadURL;
 		}
 
 		private void buttonOK_Click(object sender, System.EventArgs e)
@@ -857,12 +877,26 @@ namespace NavPC
 			// Write/Apply configuration settings
 			buttonApply.PerformClick();
 
-			// Apply runs first so the settings are written before the dialog closes.
-			this.Close();
+			// Apply runs first so the settings are written before the dialog closes with OK.
+			this.DialogResult = DialogResult.OK;
 		}
 
 		private void buttonApply_Click(object sender, System.EventArgs e)
 		{
+			// the worker loads the settings on every loop, so they are set and saved together
+			lock(typeof(Utils))
+			{
+				if(-1 != comboGPSDevice.SelectedIndex)
+				{
+					Utils.m_strGPSComPort = (string)m_oPortNames[comboGPSDevice.SelectedIndex];
+				}
+				Utils.m_intUpdateGPS = checkUpdateGPS.Checked ? (int)numUpdateGPS.Value : 0;
+				Utils.m_boolEnableCenter = checkShowPosition.Checked;
+				Utils.m_boolEnableTrace = checkShowTrace.Checked;
+				Utils.m_intUploadData = checkUploadData.Checked ? (int)numUploadData.Value : 0;
+				Utils.m_strUploadURL = textUploadURL.Text;
+				Utils.SaveRegistry();
+			}
 		}
 
 		private void buttonRefresh_Click(object sender, System.EventArgs e)
@@ -872,9 +906,9 @@ namespace NavPC
 
 		private void buttonUpload_Click(object sender, System.EventArgs e)
 		{
-			// Get GPS data
+			// Get GPS data and upload it
 			String strURL = textUploadURL.Text;
-			Utils.GetLastKnownGPSPosition();
+			Utils.UploadGPSData(strURL, Utils.GetLastKnownGPSPosition(), "");
 		}
 
 		private void buttonTest_Click(object sender, System.EventArgs e)

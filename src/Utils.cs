@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Web;
 using System.Net;
 using System.IO;
+using System.Globalization;
 using Microsoft.Win32;
 
 namespace NavPC
@@ -10,6 +11,17 @@ namespace NavPC
 	public class Utils
 	{
 		public delegate void GetSerialPortsCallbackDelegate(SerialPortInfo oSerialPortInfo);
+
+		// the settings, kept in the registry
+		public static int m_intUpdateGPS = 1;
+		public static string m_strGPSComPort = "COM3";
+		public static bool m_boolEnableCenter = true;
+		public static bool m_boolEnableTrace = true;
+		public static int m_intUploadData = 10;
+		public static string m_strUploadURL = "http://gps-upload.example/where/data.asp";
+		public static double m_dSavedLatitude = 47.639850;
+		public static double m_dSavedLongitude = -122.130280;
+		public static double m_dSavedAltitude = 32.0;
 
 		[DllImport("gpsdll.dll")]
 		public static extern int StartGPS(string pszComPort);
@@ -83,6 +95,8 @@ namespace NavPC
 				Stream oResponseStream = oWebClient.OpenRead(strURL);
 				StreamReader oStreamReader = new StreamReader(oResponseStream);
 				oStreamReader.ReadToEnd();
+				// closing frees the connection for the next upload
+				oStreamReader.Close();
 			}
 			catch (Exception oExce)
 			{
@@ -93,10 +107,40 @@ namespace NavPC
 
 		private static void DoRegistry(bool bSave)
 		{
-			string strRegistryPath = "\\Software\\Microsoft\\MapPoint\\AddIns\\NavPC.Connect";
+			string strRegistryPath = "Software\\Microsoft\\MapPoint\\AddIns\\NavPC.Connect";
 
 			RegistryKey oCurrentUser = Registry.CurrentUser;
-			oCurrentUser.CreateSubKey(strRegistryPath);
+			lock(typeof(Utils))
+			{
+				RegistryKey oKey = oCurrentUser.CreateSubKey(strRegistryPath);
+				m_intUpdateGPS = (int)DoValue(oKey, bSave, "UpdateGPS", m_intUpdateGPS);
+				m_strGPSComPort = (string)DoValue(oKey, bSave, "GPSComPort", m_strGPSComPort);
+				m_boolEnableCenter = (bool)DoValue(oKey, bSave, "EnableCenter", m_boolEnableCenter);
+				m_boolEnableTrace = (bool)DoValue(oKey, bSave, "EnableTrace", m_boolEnableTrace);
+				m_intUploadData = (int)DoValue(oKey, bSave, "UploadData", m_intUploadData);
+				m_strUploadURL = (string)DoValue(oKey, bSave, "UploadURL", m_strUploadURL);
+				m_dSavedLatitude = (double)DoValue(oKey, bSave, "SavedLatitude", m_dSavedLatitude);
+				m_dSavedLongitude = (double)DoValue(oKey, bSave, "SavedLongitude", m_dSavedLongitude);
+				m_dSavedAltitude = (double)DoValue(oKey, bSave, "SavedAltitude", m_dSavedAltitude);
+				oKey.Close();
+			}
+		}
+
+		// writes one value as culture-independent text, or reads it back; an absent value keeps oValue
+		private static object DoValue(RegistryKey oKey, bool bSave, string strName, object oValue)
+		{
+			if(bSave)
+			{
+				oKey.SetValue(strName, Convert.ToString(oValue, CultureInfo.InvariantCulture));
+				return oValue;
+			}
+
+			object oSaved = oKey.GetValue(strName);
+			if(null == oSaved)
+			{
+				return oValue;
+			}
+			return Convert.ChangeType(oSaved, oValue.GetType(), CultureInfo.InvariantCulture);
 		}
 
 		public static void LoadRegistry()
