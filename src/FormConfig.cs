@@ -859,9 +859,10 @@ namespace NavPC
 
 			// show the saved settings
 			Utils.LoadRegistry();
-			if(m_oPortNames.Contains(Utils.m_strGPSComPort))
+			int intPort = m_oPortNames.IndexOf(Utils.m_strGPSComPort);
+			if(-1 != intPort)
 			{
-				comboGPSDevice.SelectedIndex = m_oPortNames.IndexOf(Utils.m_strGPSComPort);
+				comboGPSDevice.SelectedIndex = intPort;
 			}
 			checkUpdateGPS.Checked = Utils.m_intUpdateGPS > 0;
 			numUpdateGPS.Value = Math.Max(Utils.m_intUpdateGPS, numUpdateGPS.Minimum);
