@@ -22,10 +22,11 @@ namespace MapPoint
 			IDTExtensibility2 oAddIn = null;
 			foreach(Type oType in Assembly.LoadFrom(args[0]).GetTypes())
 			{
-				if(oType.IsDefined(typeof(ProgIdAttribute), false) && typeof(IDTExtensibility2).IsAssignableFrom(oType))
+				ProgIdAttribute oProgId = (ProgIdAttribute)Attribute.GetCustomAttribute(oType, typeof(ProgIdAttribute));
+				if(null != oProgId && typeof(IDTExtensibility2).IsAssignableFrom(oType))
 				{
 					oAddIn = (IDTExtensibility2)Activator.CreateInstance(oType);
-					Console.WriteLine("loaded add-in " + ((ProgIdAttribute)oType.GetCustomAttributes(typeof(ProgIdAttribute), false)[0]).Value);
+					Console.WriteLine("loaded add-in " + oProgId.Value);
 					break;
 				}
 			}
