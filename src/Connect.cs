@@ -81,6 +81,7 @@ namespace NavPC
 			{
 				ThreadMainStart();
 			}
+			oFormConfig.Dispose();
 		}
 
 		private void ThreadMainStart()
@@ -129,7 +130,8 @@ namespace NavPC
 			Utils.GPSPosition oLastGPSPosition = new Utils.GPSPosition();
 			Utils.GPSPosition oGPSPosition = new Utils.GPSPosition();
 
-			m_bFirstLoop = true;
+			// a pushpin from an earlier run is moved, not added again
+			m_bFirstLoop = (null == m_oGPSIcon);
 			m_bFirstCenter = true;
 
 			// Seeds the starting position from the saved coordinates before any fix is read.
@@ -221,6 +223,13 @@ namespace NavPC
 			catch(ThreadInterruptedException)
 			{
 				Trace.WriteLine("Exiting ThreadMain's main loop...");
+			}
+			catch(Exception oExce)
+			{
+				// a failed map call ends the loop too, and the port is still closed; the pushpin may
+				// be gone, so the next run adds a new one
+				Trace.WriteLine("ThreadMain failed: " + oExce.Message);
+				m_oGPSIcon = null;
 			}
 
 			// close port

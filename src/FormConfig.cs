@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
 
 namespace NavPC
@@ -917,11 +918,11 @@ namespace NavPC
 			String strURL = textUploadURL.Text;
 			String strComment = textTestComment.Text;
 			Utils.GPSPosition oGPSPosition = new Utils.GPSPosition();
-			oGPSPosition.dLatitude = Convert.ToDouble(textTestLat.Text);
-			oGPSPosition.dLongitude = Convert.ToDouble(textTestLong.Text);
-			oGPSPosition.dAntennaAltitude = Convert.ToDouble(textTestAlt.Text);
-			oGPSPosition.dBearing = Convert.ToDouble(textTestBearing.Text);
-			oGPSPosition.dSpeed = Convert.ToDouble(textTestSpeed.Text);
+			oGPSPosition.dLatitude = Convert.ToDouble(textTestLat.Text, CultureInfo.InvariantCulture);
+			oGPSPosition.dLongitude = Convert.ToDouble(textTestLong.Text, CultureInfo.InvariantCulture);
+			oGPSPosition.dAntennaAltitude = Convert.ToDouble(textTestAlt.Text, CultureInfo.InvariantCulture);
+			oGPSPosition.dBearing = Convert.ToDouble(textTestBearing.Text, CultureInfo.InvariantCulture);
+			oGPSPosition.dSpeed = Convert.ToDouble(textTestSpeed.Text, CultureInfo.InvariantCulture);
 			// Sends the hand-entered test position to the same URL that the periodic upload uses.
 			Utils.UploadGPSData(strURL, oGPSPosition, strComment);
 		}

@@ -35,11 +35,12 @@ namespace NavPC
 		[DllImport("gpsdll.dll")]
 		public static extern GPSPosition GetLastKnownGPSPosition();
 
+		// one generator for all calls, so calls in quick succession give different offsets
+		private static Random m_oRandom = new Random();
+
 		public static GPSPosition GetRandomGPSPosition(GPSPosition oPos)
 		{
-			// A new Random per call is seeded from the clock, so calls in quick succession can
-			// give the same offsets.
-			Random oRandom = new Random();
+			Random oRandom = m_oRandom;
 
 			// Each offset is the difference of two values in [0,1), so it lies in (-1,1) before
 			// scaling: latitude and longitude move by under 0.0005 degrees, altitude by under 0.5.
@@ -79,9 +80,9 @@ namespace NavPC
 		{
 			try
 			{
-				// Numbers are formatted with the current culture, so a comma decimal separator
-				// changes the query values; only the comment is URL-encoded.
-				string strURL = string.Format(
+				// Numbers are formatted with a decimal point in any culture; only the comment is
+				// URL-encoded.
+				string strURL = string.Format(CultureInfo.InvariantCulture,
 					"{0}?LAT={1}&LONG={2}&ALT={3}&BEARING={4}&SPEED={5}&COMMENT={6}",
 					strUploadURL,
 					oGPSPosition.dLatitude,

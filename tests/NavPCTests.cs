@@ -80,6 +80,11 @@ namespace NavPC.Tests
 			oConnect.OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref oCustom);
 		}
 
+		private static Thread Worker(Connect oConnect)
+		{
+			return (Thread)typeof(Connect).GetField("m_threadMain", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oConnect);
+		}
+
 		private static Control Find(Form oForm, string strName)
 		{
 			return oForm.Controls.Find(strName, true)[0];
@@ -150,7 +155,7 @@ namespace NavPC.Tests
 			Assert.Equal("DoConfigure", oCommand[1]);
 			Assert.Same(oConnect, oCommand[2]);
 
-			Thread oWorker = (Thread)typeof(Connect).GetField("m_threadMain", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oConnect);
+			Thread oWorker = Worker(oConnect);
 			Thread oStop = new Thread(() => Stop(oConnect));
 			oStop.Start();
 			Assert.True(oStop.Join(10000));
@@ -184,6 +189,15 @@ namespace NavPC.Tests
 				Assert.Single(oMap.Pushpins);
 				Assert.Equal(-48.118333, oPushpin.Location.Latitude, 6);
 				Assert.Equal(-11.518333, oPushpin.Location.Longitude, 6);
+
+				// the user deletes the pushpin: moving it fails, and the worker ends and closes the port
+				Thread oWorker = Worker(oConnect);
+				oPushpin.Delete();
+				Fix("COM3", "4807.038,N,01131.000,E");
+				Assert.True(WaitFor(() => !oWorker.IsAlive));
+				Fix("COM3", "4807.100,S,01131.100,W");
+				Thread.Sleep(500);
+				Assert.Equal(48.1173, Utils.GetLastKnownGPSPosition().dLatitude, 6);
 			}
 			finally
 			{
@@ -280,21 +294,31 @@ namespace NavPC.Tests
 			Fix("COM3", "4807.038,N,01131.000,E");
 			Assert.Equal(0, Utils.StartGPS("COM3"));
 			Assert.True(WaitFor(() => Utils.PositionValid(Utils.GetLastKnownGPSPosition())));
-			using(Tracker oTracker = new Tracker())
+			// the query takes points whatever the culture's decimal separator
+			CultureInfo oCulture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
 			{
-				FormConfig oForm = new FormConfig();
-				oForm.Show();
-				((TabControl)Find(oForm, "tabControl1")).SelectedIndex = 1;
-				Find(oForm, "textUploadURL").Text = oTracker.URL;
+				using(Tracker oTracker = new Tracker())
+				{
+					FormConfig oForm = new FormConfig();
+					oForm.Show();
+					((TabControl)Find(oForm, "tabControl1")).SelectedIndex = 1;
+					Find(oForm, "textUploadURL").Text = oTracker.URL;
 
-				((Button)Find(oForm, "buttonTest")).PerformClick();
-				((Button)Find(oForm, "buttonUploadNow")).PerformClick();
-				oForm.Close();
+					((Button)Find(oForm, "buttonTest")).PerformClick();
+					((Button)Find(oForm, "buttonUploadNow")).PerformClick();
+					oForm.Close();
 
-				Assert.Equal(2, oTracker.Requests.Count);
-				Assert.Equal("/data.asp?LAT=47.60621&LONG=-122.33207&ALT=10&BEARING=270&SPEED=1&COMMENT=Test+from+NavPC", oTracker.Requests[0]);
-				Assert.StartsWith("/data.asp?LAT=48.1173&LONG=11.51666", (string)oTracker.Requests[1]);
-				Assert.EndsWith("&ALT=545.4&BEARING=0&SPEED=0&COMMENT=", (string)oTracker.Requests[1]);
+					Assert.Equal(2, oTracker.Requests.Count);
+					Assert.Equal("/data.asp?LAT=47.60621&LONG=-122.33207&ALT=10&BEARING=270&SPEED=1&COMMENT=Test+from+NavPC", oTracker.Requests[0]);
+					Assert.StartsWith("/data.asp?LAT=48.1173&LONG=11.51666", (string)oTracker.Requests[1]);
+					Assert.EndsWith("&ALT=545.4&BEARING=0&SPEED=0&COMMENT=", (string)oTracker.Requests[1]);
+				}
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = oCulture;
 			}
 		}
 

@@ -1,5 +1,6 @@
 // Stand-in for the MapPoint host program's object model: only the members that the add-in
-// calls. Each change to the map is printed on one line and clears Saved, as in the real host.
+// calls, and Pushpin.Delete for what the user does on the map. Each change to the map is printed
+// on one line and clears Saved, as in the real host.
 using System;
 using System.Collections;
 
@@ -42,9 +43,21 @@ namespace MapPoint
 			get { return m_oLocation; }
 			set
 			{
+				if(null == m_oMap)
+				{
+					throw new InvalidOperationException("the pushpin was deleted");
+				}
 				m_oLocation = value;
 				m_oMap.Changed("pushpin " + Name + " moved to " + value);
 			}
+		}
+
+		// as when the user deletes the pushpin from the map
+		public void Delete()
+		{
+			m_oMap.Pushpins.Remove(this);
+			m_oMap.Changed("pushpin " + Name + " deleted");
+			m_oMap = null;
 		}
 	}
 
