@@ -244,42 +244,42 @@ namespace NavPC
 			Map oMap = null;
 			oMap = m_oApplication.ActiveMap;
 
-			if(null != (object)oMap)
+			if(null != oMap)
 			{
 				// get the current location of the GPS...
-				oLocation = ((_Map)oMap).GetLocation(oGPSPosition.dLatitude,		// latitude
+				oLocation = oMap.GetLocation(oGPSPosition.dLatitude,		// latitude
 												oGPSPosition.dLongitude,			// longitude
-												((_Map)oMap).Altitude);				// altitude
-				if(null != (object)oLocation)
+												oMap.Altitude);				// altitude
+				if(null != oLocation)
 				{
 					// get the icon handle
 					bool bSaved = false;
 					if(m_bFirstLoop)
 					{
 						// add the icon to the map
-						bSaved = ((_Map)oMap).Saved;
+						bSaved = oMap.Saved;
 
-						m_oGPSIcon = ((_Map)oMap).AddPushpin(oLocation, "Start");
+						m_oGPSIcon = oMap.AddPushpin(oLocation, "Start");
 						m_oGPSIcon.Symbol = 65;
 
-						((_Map)oMap).Saved = bSaved;
+						oMap.Saved = bSaved;
 					}
 					else
 					{
 						// update icon's position on the map
-						bSaved = ((_Map)oMap).Saved;
+						bSaved = oMap.Saved;
 
 						m_oGPSIcon.Location = oLocation;
 
-						((_Map)oMap).Saved = bSaved;
+						oMap.Saved = bSaved;
 					}
 
 					if(m_boolEnableCenter)
 					{
 						// set the map to center
-						bSaved = ((_Map)oMap).Saved;
+						bSaved = oMap.Saved;
 
-						((_Map)oMap).Location = oLocation;
+						oMap.Location = oLocation;
 
 						if(m_bFirstCenter)
 						{
@@ -291,15 +291,15 @@ namespace NavPC
 							switch(oGeoUnits)
 							{
 								case GeoUnits.geoMiles:
-									((_Map)oMap).Altitude = 2.0;
+									oMap.Altitude = 2.0;
 									break;
 								case GeoUnits.geoKm:
-									((_Map)oMap).Altitude = 3.218;
+									oMap.Altitude = 3.218;
 									break;
 							}
 						}
 
-						((_Map)oMap).Saved = bSaved;
+						oMap.Saved = bSaved;
 					}
 					else
 					{
