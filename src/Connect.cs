@@ -149,7 +149,7 @@ namespace NavPC
 				// ThreadMainStop ends this loop by interrupting its sleep.
 				while(null != m_oApplication)
 				{
-					long lTicksAtLoopEnteranceMS = DateTime.Now.Ticks;
+					long lTicksAtLoopEntrance = DateTime.Now.Ticks;
 
 					// open port if not opened
 					if(m_strGPSComPort != strCurrentPort &&
@@ -176,7 +176,7 @@ namespace NavPC
 
 						// upload every m_intUploadData seconds; a failed upload leaves the loop running
 						if(m_intUploadData > 0 && Utils.PositionValid(oGPSPosition) &&
-							DateTime.Now.Ticks - lTicksAtLastUpload >= m_intUploadData * 10000000L)
+							DateTime.Now.Ticks - lTicksAtLastUpload >= m_intUploadData * TimeSpan.TicksPerSecond)
 						{
 							lTicksAtLastUpload = DateTime.Now.Ticks;
 							try
@@ -202,14 +202,12 @@ namespace NavPC
 					if(m_intUpdateGPS > 0)
 					{
 						int intMillisecondsTillUpdate = m_intUpdateGPS * 1000;
-						long lTicksAtLoopExitMS = DateTime.Now.Ticks;
-						// DateTime ticks are 100 ns each, so dividing by 10000 gives milliseconds;
-						// e.g. 25,000,000 ticks elapsed is 2500 ms.
-						long lMillisecondsElapsedToLoopHear = (lTicksAtLoopExitMS - lTicksAtLoopEnteranceMS) / 10000;
+						long lTicksAtLoopExit = DateTime.Now.Ticks;
+						long lMillisecondsElapsedInLoop = (lTicksAtLoopExit - lTicksAtLoopEntrance) / TimeSpan.TicksPerMillisecond;
 						// Subtracts the time the loop body took so updates stay about
 						// m_intUpdateGPS seconds apart; clamped at 0 so a slow pass sleeps not at
 						// all rather than passing a negative timeout.
-						intMillisecondsTillUpdate = (int)Math.Max(intMillisecondsTillUpdate - lMillisecondsElapsedToLoopHear, 0);
+						intMillisecondsTillUpdate = (int)Math.Max(intMillisecondsTillUpdate - lMillisecondsElapsedInLoop, 0);
 
 						Thread.Sleep(intMillisecondsTillUpdate);
 					}
