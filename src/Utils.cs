@@ -40,14 +40,12 @@ namespace NavPC
 
 		public static GPSPosition GetRandomGPSPosition(GPSPosition oPos)
 		{
-			Random oRandom = m_oRandom;
-
 			// Each offset is the difference of two values in [0,1), so it lies in (-1,1) before
 			// scaling: latitude and longitude move by under 0.0005 degrees, altitude by under 0.5.
 			// The struct is passed by value, so the caller's copy is unchanged.
-			oPos.dLatitude = oPos.dLatitude + (oRandom.NextDouble() - oRandom.NextDouble()) * 0.0005;
-			oPos.dLongitude = oPos.dLongitude + (oRandom.NextDouble() - oRandom.NextDouble()) * 0.0005;
-			oPos.dAntennaAltitude = oPos.dAntennaAltitude + (oRandom.NextDouble() - oRandom.NextDouble()) * 0.5;
+			oPos.dLatitude = oPos.dLatitude + (m_oRandom.NextDouble() - m_oRandom.NextDouble()) * 0.0005;
+			oPos.dLongitude = oPos.dLongitude + (m_oRandom.NextDouble() - m_oRandom.NextDouble()) * 0.0005;
+			oPos.dAntennaAltitude = oPos.dAntennaAltitude + (m_oRandom.NextDouble() - m_oRandom.NextDouble()) * 0.5;
 
 			return oPos;
 		}
